@@ -34,6 +34,13 @@ namespace RenreVia
 
         public const string FORMAT_YEAR_MONTH = "yyyyMM";
 
+        private readonly LicInfoEntity dwgApp = new LicInfoEntity
+        {
+            CLIENT_ID = CLIENT_ID,
+            PRODUCT_NAME = PRODUCT_NAME,
+            LicKeyCode = CLIENT_ID,
+        };
+
         private static CancellationTokenSource _CancellationTokenSource;
 
         /// <summary>

@@ -193,6 +193,31 @@ namespace RenreVia.BimApp
         }
 
         /// <summary>
+        /// With findActive, the result of the licence search; otherwise the info of licenseKey.
+        /// </summary>
+        public LicenseInfo GetLicenseInfo(bool findActive, string licenseKey)
+        {
+            return findActive ? FindActiveLicenseInfo() : LicenseSession.GetLicenseInfo(CLIENT_ID, PRODUCT_NAME, licenseKey);
+        }
+
+        /// <summary>
+        /// Writes the licence file to the shared cache path; true when written.
+        /// </summary>
+        public bool DeployLicenseFile(byte[] bytes)
+        {
+            try
+            {
+                File.WriteAllBytes(V3NewShareLicPathName, bytes);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LogService.PageLog("授权文件部署失败：" + ex.Message);
+                return false;
+            }
+        }
+
+        /// <summary>
         /// Any exception while reading or checking the key gives null, so a corrupt or unreadable
         /// file is skipped instead of stopping the search.
         /// </summary>
