@@ -320,7 +320,7 @@ namespace RenreVia
             psi.RedirectStandardOutput = true;//重定向 输出OperationalResult 
             Process proc = Process.Start(psi);
 
-            if (proc?.Start() ?? false)
+            if (proc != null)
             {
                 string cmderr = proc.StandardOutput.ReadToEnd();
                 return proc;

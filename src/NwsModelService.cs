@@ -221,7 +221,6 @@ namespace RenreVia
                         string fullSVFZipFilePath = targetPath + ".zip";
                         FileAccessHelper.DeleteFile(fullSVFZipFilePath);
                         ZipHelper.ZipFileDirectory(targetPath, fullSVFZipFilePath);
-                        localModelInfoEntity = TransModelService.Instance.FetchLocalModelInfo(outputPath, targetPath, fullSVFZipFilePath);
 
                         // A missing model.sdb is only logged, and the model info is still
                         // returned.
@@ -230,6 +229,7 @@ namespace RenreVia
                         {
                             LogService.PageLog("model.sdb生成失败，：" + outputPath);
                         }
+                        localModelInfoEntity = TransModelService.Instance.FetchLocalModelInfo(outputPath, targetPath, fullSVFZipFilePath);
                     }
                 }
                 finally
@@ -292,7 +292,7 @@ namespace RenreVia
             };
             Process proc = Process.Start(psi);
 
-            if (proc?.Start() ?? false)
+            if (proc != null)
             {
                 string cmderr = proc.StandardOutput.ReadToEnd();
                 LogService.PageLog("|||||||===========" + filePath + "|||||||" + cmderr);

@@ -1,5 +1,5 @@
+using System;
 using System.IO;
-using System.Reflection;
 
 namespace RenreVia.Utility
 {
@@ -10,7 +10,7 @@ namespace RenreVia.Utility
         /// </summary>
         public static string GetCreatePropDbToolsPath()
         {
-            return Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "CreatePropDb.exe");
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CreatePropDb.exe");
         }
     }
 }
