@@ -25,8 +25,7 @@ namespace RenreVia.Utility
             if (!File.Exists(zipPath)) return false;
             using (var zip = ZipFile.Open(zipPath, ZipArchiveMode.Read, Encoding.GetEncoding(encodingName)))
             {
-                return zip.Entries.Any(e => e.Name == fileName
-                    && (folder == null || e.FullName.Substring(0, e.FullName.Length - e.Name.Length).Trim('/', '\\') == folder.Trim('/', '\\')));
+                return zip.Entries.Any(e => folder == null ? e.Name == fileName : e.FullName == folder.TrimEnd('/') + "/" + fileName);
             }
         }
     }
