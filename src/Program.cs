@@ -43,12 +43,12 @@ namespace RenreVia
             }
             else if (command == "tasks" && count == 3)
             {
-                Console.WriteLine(JsonHelper.ConvertToJson(QueryTasks(args)));
+                Console.WriteLine(JsonHelper.ConvertToJson(MicroCloudApi.QueryLvmUploadTask(args[1], args[2], args[3], TransModelService.Instance.GenerateClientNo())));
             }
             else if (command == "upload" && count == 4)
             {
                 string clientNo = TransModelService.Instance.GenerateClientNo();
-                ResultEntity tasks = QueryTasks(args);
+                ResultEntity tasks = MicroCloudApi.QueryLvmUploadTask(args[1], args[2], args[3], clientNo);
                 var list = tasks.data == null ? new List<UploadTaskEntity>()
                     : JsonHelper.Deserialize<List<UploadTaskEntity>>(JsonHelper.ConvertToJson(tasks.data));
                 foreach (var task in list)
@@ -63,11 +63,6 @@ namespace RenreVia
                 return 1;
             }
             return 0;
-        }
-
-        private static ResultEntity QueryTasks(string[] args)
-        {
-            return MicroCloudApi.QueryLvmUploadTask(args[1], args[2], args[3], TransModelService.Instance.GenerateClientNo());
         }
     }
 }

@@ -53,8 +53,7 @@ namespace RenreVia.Tests
         [Fact]
         public void OemJsonOverridesTheDefaultsUnlessTheGeneratorIsBroken()
         {
-            string home = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(home);
+            string home = TestFolder.New();
             string oemFile = Path.Combine(home, "Oem.json");
 
             File.WriteAllText(oemFile, "{\"copyright\":\"(c) Us\",\"generator\":\"Gen {0}\",\"title\":\"Our title\"}");

@@ -20,8 +20,8 @@ namespace RenreVia.Tests
     {
         public const string Url = "http://127.0.0.1:51888/";
 
-        public readonly string BasePath = NewFolder();
-        public readonly string StorePath = NewFolder();
+        public readonly string BasePath = TestFolder.New();
+        public readonly string StorePath = TestFolder.New();
         public readonly List<string> Lines = new List<string>();
         private readonly Process server;
 
@@ -37,7 +37,7 @@ namespace RenreVia.Tests
                 Task("t12", 12, "u1_model.zip", clientNo),
                 Task("tmissing", 11, "missing.zip", clientNo),
                 Task("tother", 11, "u1_model.zip", "another-machine"));
-            string tasksFile = Path.Combine(NewFolder(), "tasks.json");
+            string tasksFile = Path.Combine(TestFolder.New(), "tasks.json");
             File.WriteAllText(tasksFile, tasks.ToString());
 
             var psi = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CloudServer.exe"), "51888 \"" + tasksFile + "\" \"" + StorePath + "\"")
@@ -75,13 +75,6 @@ namespace RenreVia.Tests
                 ["userId"] = "u1",
                 ["clientNo"] = clientNo,
             };
-        }
-
-        public static string NewFolder()
-        {
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(path);
-            return path;
         }
 
         public void Dispose()

@@ -21,16 +21,9 @@ namespace RenreVia.Tests
         /// </summary>
         private static readonly string NavisworksFolder = AppDomain.CurrentDomain.BaseDirectory;
 
-        private static string NewFolder()
-        {
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(path);
-            return path;
-        }
-
         private static string NewModel()
         {
-            string model = Path.Combine(NewFolder(), "house.nwd");
+            string model = Path.Combine(TestFolder.New(), "house.nwd");
             File.WriteAllText(model, "model");
             return model;
         }
@@ -53,7 +46,7 @@ namespace RenreVia.Tests
                 var job = new JArray(new JObject
                 {
                     ["inputfilePath"] = NewModel(),
-                    ["localBasePath"] = NewFolder(),
+                    ["localBasePath"] = TestFolder.New(),
                     ["featureStr"] = "GenerateModelsDb",
                     ["userId"] = "u1",
                 });
@@ -69,7 +62,7 @@ namespace RenreVia.Tests
         [Fact]
         public void ExportZipsThePluginOutputWithModelSdb()
         {
-            string output = NewFolder();
+            string output = TestFolder.New();
 
             var info = NwsModelService.Export(NavisworksFolder, NewModel(), output, "u1", "svf", new List<string> { "GenerateModelsDb" });
 
@@ -86,7 +79,7 @@ namespace RenreVia.Tests
         [Fact]
         public void ExportOfAFormatThePluginRefusesGives101AndNoZip()
         {
-            string output = NewFolder();
+            string output = TestFolder.New();
 
             var info = NwsModelService.Export(NavisworksFolder, NewModel(), output, "u1", "obj", new List<string>());
 
@@ -97,7 +90,7 @@ namespace RenreVia.Tests
         [Fact]
         public void CheckGenerateModelsDbRunsTheToolOnAZipWithoutIt()
         {
-            string folder = NewFolder();
+            string folder = TestFolder.New();
             File.WriteAllText(Path.Combine(folder, "0.svf"), "svf");
             string zipPath = folder + ".zip";
             ZipHelper.ZipFileDirectory(folder, zipPath);

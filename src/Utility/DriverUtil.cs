@@ -8,7 +8,7 @@ namespace RenreVia.Utility
     /// </summary>
     public class DriverUtil
     {
-        public static string PragramData_RenreVia
+        internal static string PragramData_RenreVia
         {
             get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "RenreVia"); }
         }

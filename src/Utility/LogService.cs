@@ -22,7 +22,7 @@ namespace RenreVia.Utility
 
         private static void Write(string fileName, string text)
         {
-            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "RenreVia", "Log");
+            string folder = Path.Combine(DriverUtil.PragramData_RenreVia, "Log");
             lock (locker)
             {
                 FileAccessHelper.CreateDirectory(folder);
