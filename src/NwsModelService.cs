@@ -54,10 +54,10 @@ namespace RenreVia
                 UserId = job["userId"].ToString();
             }
             string installPath = "";
-            // Years are tried in order from 2017 to 2019, and the loop stops at the first lookup
+            // Years are tried in order from 2017 to 2020, and the loop stops at the first lookup
             // that does not return "false". If every lookup fails, installPath keeps "false". The
             // year picks the version string passed to the lookup.
-            for (int Year = 2017; Year < 2020; Year += 1)
+            for (int Year = 2017; Year <= 2020; Year += 1)
             {
                 string version = "";
                 string displayName = "Navisworks Manage " + Year;
@@ -70,6 +70,10 @@ namespace RenreVia
 
                     case 2018:
                         version = "15";
+                        break;
+
+                    case 2019:
+                        version = "16";
                         break;
 
                     case 2020:
