@@ -240,9 +240,9 @@ namespace RenreVia
             {
                 var showLicenseInfo = dwgApp.GetLicenseInfo(true, null);
 
-                if (licenseInfo == null)
+                if (showLicenseInfo == null)
                 {
-                    LogService.PageLog("授权信息加载失败licenseInfo为空==" + licenseInfo);
+                    LogService.PageLog("授权信息加载失败licenseInfo为空==" + showLicenseInfo);
                 }
                 else
                 {
@@ -294,7 +294,10 @@ namespace RenreVia
                 }
                 else
                 {
-                    Process p = GenerateModelsDb(targetPath);
+                    using (Process p = GenerateModelsDb(targetPath))
+                    {
+                        p?.WaitForExit();
+                    }
                     hasModelsSdb = ZipHelper.hasModelSdb(targetPath, null, "model.sdb", "gb2312");
                 }
 
@@ -322,6 +325,7 @@ namespace RenreVia
 
             if (proc != null)
             {
+                proc.BeginErrorReadLine();
                 string cmderr = proc.StandardOutput.ReadToEnd();
                 return proc;
             }

@@ -192,7 +192,7 @@ namespace RenreVia
                             break;
 
                         case 102:
-                            Console.WriteLine("\t执行转换失败，无法加载job{0}配置!" + job);
+                            Console.WriteLine("\t执行转换失败，无法加载job{0}配置!", configFilePath);
                             localModelInfoEntity = new LocalModelInfoEntity
                             {
                                 code = 102,
@@ -241,12 +241,17 @@ namespace RenreVia
                     // Disposed in finally so the Navisworks instance is released even when the
                     // plug-in throws.
                     NavisworksApplication?.Dispose();
+                    FileAccessHelper.DeleteFile(configFilePath);
                 }
             }
             catch (Exception ex)
             {
                 Trace.WriteLine(ex.ToString());
                 MessageBox.Show(ex.ToString());
+                localModelInfoEntity = new LocalModelInfoEntity
+                {
+                    code = 120,
+                };
             }
 
             return localModelInfoEntity;
@@ -266,7 +271,10 @@ namespace RenreVia
                 {
                     break;
                 }
-                Process p = GenerateModelsDb(targetPath);
+                using (Process p = GenerateModelsDb(targetPath))
+                {
+                    p?.WaitForExit();
+                }
                 hasModelsSdb = ZipHelper.hasModelSdb(targetPath, null, "model.sdb", "gb2312");
             }
 
@@ -298,6 +306,7 @@ namespace RenreVia
 
             if (proc != null)
             {
+                proc.BeginErrorReadLine();
                 string cmderr = proc.StandardOutput.ReadToEnd();
                 LogService.PageLog("|||||||===========" + filePath + "|||||||" + cmderr);
                 return proc;
