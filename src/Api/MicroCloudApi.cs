@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 
+using RenreVia.Commons;
 using RenreVia.Entity;
 using RenreVia.Service;
 using RenreVia.Utility;
@@ -98,13 +99,13 @@ namespace RenreVia.Api
         /// </summary>
         public static ResultEntity CloudBdipUpoadTaskModelFileBlock(string fileDataName, UploadTaskEntity one, string userid, string clientNo, string taskid, string basePath, string tomcatUrl)
         {
-            ResultEntity imci = new ResultEntity();
+            ResultEntity uploadResult = new ResultEntity();
             // Tasks that are not upload type 11, or are already complete, count as success with no
             // data, and nothing is sent.
             if (!one.ReadIsUploadType11() || one.ReadUploadCompleted())
             {
-                imci.LetIsOk(true);
-                return imci;
+                uploadResult.LetIsOk(true);
+                return uploadResult;
             }
 
             var requestUrl = tomcatUrl + "modeluploadtaskv2/upload";
@@ -118,31 +119,31 @@ namespace RenreVia.Api
             // 3145728 ≈ 2.23, rounded up to 3 blocks, and the last block is partial.
             long blockSize = 3145728;
             //最大3M，防止网络或者http长度限制原因。
-            double hcf = fileSize * 1.0 / blockSize;
-            int hd = (int)Math.Ceiling(hcf);
+            double exactBlockCount = fileSize * 1.0 / blockSize;
+            int blockCount = (int)Math.Ceiling(exactBlockCount);
 
 
-            var currrentTime = DateTime.Now;
+            var currentTime = DateTime.Now;
             // An empty or missing file gives 0 blocks. This is only logged; the loop then does
             // nothing and the result below is not OK.
-            if(hd<=0)
+            if(blockCount<=0)
             {
-                LogService.HttpRequest("分块数异常："+ hd +
+                LogService.HttpRequest("分块数异常："+ blockCount +
                     "taskid：" + taskid + "；用户ID：" + userid +
-                   "本地模型路径：" + fullPath + "触发时间：" + currrentTime);
+                   "本地模型路径：" + fullPath + "触发时间：" + currentTime);
             }
             
 
-            TransModelService.Instance.OnClickMouseInvoke("back_service_callback_upload_start", one, null, null);
+            TransModelService.Instance.OnClickMouseInvoke(EventCodeDefine.后台服务_回调_开始上传, one, null, null);
             //开始一块一块的上传
             ResultEntity subResult;
             //循环调用上传
             int success = 0;
-            for (int i = 0; i < hd; i++)
+            for (int i = 0; i < blockCount; i++)
             {
                 // A failed block is not retried. The loop carries on with the next index, so the
-                // final success count can be lower than hd.
-                subResult = CloudBdipUpoadTaskModelFileBlock(requestUrl, taskid, fileDataName, fileName, fullPath, (long)i, blockSize);
+                // final success count can be lower than blockCount.
+                subResult = CloudBdipUpoadTaskModelFileBlock(requestUrl, taskid, fileDataName, fileName, fullPath, i, blockSize);
                 if (subResult != null && subResult.ReadIsOk())
                 {
                     success++;
@@ -151,7 +152,7 @@ namespace RenreVia.Api
                     if(success >= one.countSuccess)
                     {
                         one.countSuccess = success;
-                        TransModelService.Instance.OnClickMouseInvoke("back_service_callback_upload_ing", one, null, null);
+                        TransModelService.Instance.OnClickMouseInvoke(EventCodeDefine.后台服务_回调_上传中, one, null, null);
                     }
                 }
             }
@@ -162,10 +163,10 @@ namespace RenreVia.Api
             // success count.
             if (one.ReadUploadCompletedExcludeSourceFile())
             {
-                subResult = CloudBdipMergeTaskModelFileByBlock(tomcatUrl, taskid, fileName, hd);
+                subResult = CloudBdipMergeTaskModelFileByBlock(tomcatUrl, taskid, fileName, blockCount);
                 if (subResult.ReadIsOk())
                 {
-                    TransModelService.Instance.OnClickMouseInvoke("back_service_callback_upload_suceess", one, null, null);
+                    TransModelService.Instance.OnClickMouseInvoke(EventCodeDefine.后台服务_回调_上传成功, one, null, null);
 
                     uploadSuccessDataId = subResult.data.ToString();
                 }
@@ -174,10 +175,10 @@ namespace RenreVia.Api
 
             // OK only when at least one block existed and every block succeeded. A merge can still
             // have run when this is false.
-            imci.LetIsOk((hd > 0 && hd == success) ? true : false);
-            imci.data = uploadSuccessDataId;
+            uploadResult.LetIsOk(blockCount > 0 && blockCount == success);
+            uploadResult.data = uploadSuccessDataId;
 
-            return imci;
+            return uploadResult;
         }
 
         /// <summary>
@@ -186,7 +187,7 @@ namespace RenreVia.Api
         /// </summary>
         public static ResultEntity CloudBdipUpoadTaskModelFileBlock(string uploadServerApiUrl, string taskid, string fileDataName, string fileName, string fullPath, long fileIndex, long blockSize)
         {
-            var beginTime2 = DateTime.Now;
+            var beginTime = DateTime.Now;
             ResultEntity obj = null;
 
             try
@@ -204,23 +205,21 @@ namespace RenreVia.Api
 
 
                 string result = null;
-                string url = uploadServerApiUrl;
-                action.Upload(url, out result);
-                var param = result;
+                action.Upload(uploadServerApiUrl, out result);
 
                 // A response body that does not parse to a result is treated as a failed request.
-                obj = JsonHelper.Deserialize<ResultEntity>(param);
+                obj = JsonHelper.Deserialize<ResultEntity>(result);
                 if (obj == null)
                 {
                     obj = new ResultEntity();
                     obj.LetRequestFail();
                 }
 
-                LogService.HttpRequest("模型分块上传--Http请求：" + uploadServerApiUrl + "响应成功：" + param + "请求时间：" + beginTime2);
+                LogService.HttpRequest("模型分块上传--Http请求：" + uploadServerApiUrl + "响应成功：" + result + "请求时间：" + beginTime);
             }
             catch (Exception e)
             {
-                LogService.HttpRequest("模型分块上传---Http请求：" + uploadServerApiUrl + "响应错误：" + e.Message + "-----" + e.StackTrace + "请求时间：" + beginTime2);
+                LogService.HttpRequest("模型分块上传---Http请求：" + uploadServerApiUrl + "响应错误：" + e.Message + "-----" + e.StackTrace + "请求时间：" + beginTime);
                 obj = new ResultEntity();
                 obj.LetRequestFail();
             }
@@ -236,7 +235,7 @@ namespace RenreVia.Api
         {
             var url = tomcatUrl + "modeluploadtaskv2/merge";
             ResultEntity obj = null;
-            DateTime beginTime2 = DateTime.Now;
+            DateTime beginTime = DateTime.Now;
             try
             {
                 HttpUpload action = new HttpUpload();
@@ -249,20 +248,19 @@ namespace RenreVia.Api
 
                 string result = null;
                 action.Upload(url, out result);
-                var param = result;
 
-                obj = JsonHelper.Deserialize<ResultEntity>(param);
+                obj = JsonHelper.Deserialize<ResultEntity>(result);
                 if (obj == null)
                 {
                     obj = new ResultEntity();
                     obj.LetRequestFail();
                 }
 
-                LogService.HttpRequest("模型merge---Http请求：" + url + "响应成功：" + param + "主机：请求时间：" + beginTime2);
+                LogService.HttpRequest("模型merge---Http请求：" + url + "响应成功：" + result + "主机：请求时间：" + beginTime);
             }
             catch (Exception e)
             {
-                LogService.HttpRequest("模型merge---Http请求：" + url + "响应错误：" + e.Message + "-----" + e.StackTrace + "请求时间：" + beginTime2);
+                LogService.HttpRequest("模型merge---Http请求：" + url + "响应错误：" + e.Message + "-----" + e.StackTrace + "请求时间：" + beginTime);
                 obj = new ResultEntity();
                 obj.LetRequestFail();
             }
