@@ -110,8 +110,8 @@ namespace RenreVia
                         // A new GUID with its dashes removed gives 32 hex digits. This makes the
                         // output folder, and the zip named after it, unique for each call.
                         FileNameGuid = Guid.NewGuid().ToString().Replace("-", "");
-                        string GetSvfZipFileNameWithOutExt = StringUtil.BuildSvfZipFileName(FileNameGuid, UserId.ToString(), false);
-                        string targetPath = Path.Combine(LocalBasePath, UserId, "model", SubPathYearMonth, GetSvfZipFileNameWithOutExt);
+                        string svfZipFileNameWithoutExt = StringUtil.BuildSvfZipFileName(FileNameGuid, UserId, false);
+                        string targetPath = Path.Combine(LocalBasePath, UserId, "model", SubPathYearMonth, svfZipFileNameWithoutExt);
 
                         FileAccessHelper.CreateDirectory(targetPath);
 
@@ -181,7 +181,7 @@ namespace RenreVia
             {
                 // Only the message is shown. The method then returns whatever jsonObj held at that
                 // point.
-                MessageBox.Show(ex.Message.ToString());
+                MessageBox.Show(ex.Message);
             }
             return jsonObj;
         }
@@ -203,7 +203,7 @@ namespace RenreVia
                 string clientNo = TransModelService.Instance.GenerateClientNo();
                 DataInfoEntity dataInfo = new DataInfoEntity()
                 {
-                    licenseInfo = (LicenseInfo)licenseInfo,
+                    licenseInfo = licenseInfo,
                     clientNo = clientNo,
                 };
                 jsonObj = JsonConvert.SerializeObject(dataInfo);
@@ -249,7 +249,7 @@ namespace RenreVia
                     string clientNo = TransModelService.Instance.GenerateClientNo();
                     DataInfoEntity dataInfo = new DataInfoEntity()
                     {
-                        licenseInfo = (LicenseInfo)showLicenseInfo,
+                        licenseInfo = showLicenseInfo,
                         clientNo = clientNo,
                     };
                     jsonObj = JsonConvert.SerializeObject(dataInfo);
@@ -266,9 +266,9 @@ namespace RenreVia
         public static string GetFontFolderPath()
         {
             string path = InstallService.Instance.RegistryReadRunPath();
-            int lenth = path.LastIndexOf("\\");
-            string path1 = path.Substring(0, lenth + 1);
-            string fonts_path = Path.Combine(path1, "fonts");
+            int lastBackslash = path.LastIndexOf("\\");
+            string folderPath = path.Substring(0, lastBackslash + 1);
+            string fonts_path = Path.Combine(folderPath, "fonts");
             return fonts_path;
         }
 
@@ -312,10 +312,10 @@ namespace RenreVia
         {
             if (!System.IO.File.Exists(filePath)) return null;
 
-            string FilePara = SystemUtil.GetCreatePropDbToolsPath();
-            if (!System.IO.File.Exists(FilePara)) return null;
+            string toolPath = SystemUtil.GetCreatePropDbToolsPath();
+            if (!System.IO.File.Exists(toolPath)) return null;
             string arguments = "-i " + (filePath.Contains(' ') ? "\"" + filePath + "\"" : filePath);
-            ProcessStartInfo psi = new ProcessStartInfo(FilePara, arguments);
+            ProcessStartInfo psi = new ProcessStartInfo(toolPath, arguments);
             psi.CreateNoWindow = true;//是否创建窗口 
             psi.UseShellExecute = false;
             psi.RedirectStandardError = true;//重定向 错误Error 
@@ -326,7 +326,7 @@ namespace RenreVia
             if (proc != null)
             {
                 proc.BeginErrorReadLine();
-                string cmderr = proc.StandardOutput.ReadToEnd();
+                proc.StandardOutput.ReadToEnd();
                 return proc;
             }
 

@@ -111,7 +111,7 @@ namespace RenreVia
                 if (licenseSession.IsValid)
                 {
                     //允许转换
-                    LocalModelInfoEntity localModelInfoEntity = Export(installPath, inputFilePath, LocalBasePath, UserId.ToString(), "svf", featureList);
+                    LocalModelInfoEntity localModelInfoEntity = Export(installPath, inputFilePath, LocalBasePath, UserId, "svf", featureList);
                     string clientNo = TransModelService.Instance.GenerateClientNo();
                     DataInfoEntity dataInfo = new DataInfoEntity()
                     {
@@ -130,11 +130,11 @@ namespace RenreVia
         {
             LocalModelInfoEntity localModelInfoEntity = null;
             string SubPathYearMonth = DateTime.Now.ToString(FORMAT_YEAR_MONTH);
-            string GetSvfZipFileNameWithOutExt = StringUtil.BuildSvfZipFileName(StringUtil.FileNameGuid, userId, false);
+            string svfZipFileNameWithoutExt = StringUtil.BuildSvfZipFileName(StringUtil.FileNameGuid, userId, false);
 
             try
             {
-                string targetPath = Path.Combine(outputPath, userId, "model", SubPathYearMonth, GetSvfZipFileNameWithOutExt);
+                string targetPath = Path.Combine(outputPath, userId, "model", SubPathYearMonth, svfZipFileNameWithoutExt);
                 if (!Directory.Exists(targetPath))
                 {
                     Console.WriteLine("\t创建文件夹路径....");
@@ -290,11 +290,11 @@ namespace RenreVia
         {
             if (!System.IO.File.Exists(filePath)) return null;
 
-            string FilePara = SystemUtil.GetCreatePropDbToolsPath();
+            string toolPath = SystemUtil.GetCreatePropDbToolsPath();
 
-            if (!System.IO.File.Exists(FilePara)) return null;
+            if (!System.IO.File.Exists(toolPath)) return null;
             string arguments = "-i " + (filePath.Contains(' ') ? "\"" + filePath + "\"" : filePath);
-            ProcessStartInfo psi = new ProcessStartInfo(FilePara, arguments)
+            ProcessStartInfo psi = new ProcessStartInfo(toolPath, arguments)
             {
                 CreateNoWindow = true,//是否创建窗口 
                 UseShellExecute = false,
@@ -307,8 +307,8 @@ namespace RenreVia
             if (proc != null)
             {
                 proc.BeginErrorReadLine();
-                string cmderr = proc.StandardOutput.ReadToEnd();
-                LogService.PageLog("|||||||===========" + filePath + "|||||||" + cmderr);
+                string toolOutput = proc.StandardOutput.ReadToEnd();
+                LogService.PageLog("|||||||===========" + filePath + "|||||||" + toolOutput);
                 return proc;
             }
 
